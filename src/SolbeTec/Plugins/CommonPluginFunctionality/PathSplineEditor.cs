@@ -434,6 +434,28 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
         }
 
         /// <summary>
+        /// Moves every point of Path by (_x, _y) as one undoable action.
+        /// </summary>
+        public void ShiftPath(int _x, int _y)
+        {
+            if (Path == null)
+                return;
+
+            var points = Path.points;
+            var affected = new List<object>(points) { Path };
+            UndoManager.DoUndoableAction("Path shifted", affected, delegate
+            {
+                foreach (PathPoint pp in points)
+                {
+                    pp.x += _x;
+                    pp.y += _y;
+                }
+
+                Path.points = points;
+            }, null);
+        }
+
+        /// <summary>
         /// With _removeLastPoint the last undoable action is undone, which removes the point just
         /// placed; otherwise a points change is raised and the curve is rebuilt from the path,
         /// dropping any unsaved curve state.
