@@ -3,6 +3,8 @@ using CorePlugins;
 using SolbeTec.Core.Plugins;
 using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets.Containers;
+using SolbeTec.GUI.Gadgets.Documents;
+using SolbeTec.GUI.Gadgets.TextEditor;
 using SolbeTec.Plugins.CommonPluginFunctionality;
 using SolbeTec.Resources;
 using Xunit;
@@ -39,6 +41,43 @@ namespace CommonPluginFunctionality.Tests
             area.AddChildGadget(tab);
             tab.AddChildGadget(_window);
             return _window;
+        }
+
+        /// <summary>A script whose document is the file at the path.</summary>
+        protected static GMScript Script(string _path)
+        {
+            GMScript script = new GMScript { name = System.IO.Path.GetFileNameWithoutExtension(_path) };
+            script.DocumentLinks.Add(new DocumentLink(script, _path));
+            return script;
+        }
+
+        protected static TextEditorPanel Editor(DocumentLink _link, int _line)
+        {
+            TextEditorPanel editor = new TextEditorPanel { Link = _link };
+            editor.DocumentView.SetCursorToPosition(0, _line);
+            return editor;
+        }
+
+        /// <summary>A tab showing the resource's first document in a code editor, its cursor on the line.</summary>
+        protected static DocumentTabItem Tab(IProvideText _resource, int _line, eDocumentType _type = eDocumentType.Script)
+        {
+            DocumentTabItem tab = new DocumentTabItem { LookupResource = (ResourceBase)_resource, DocumentType = _type };
+            tab.AddChildGadget(Editor(_resource.DocumentLinks[0], _line));
+            return tab;
+        }
+
+        /// <summary>A document window with one column of tabs, the first one active.</summary>
+        protected static DocumentWindow DocumentWindowWith(params DocumentTabItem[] _tabs)
+        {
+            TabControl tabs = new TabControl();
+            foreach (DocumentTabItem tab in _tabs)
+            {
+                tabs.AddChildGadget(tab);
+            }
+            tabs.ActivateTab(_tabs[0]);
+            DocumentWindow window = new DocumentWindow();
+            window.AddChildGadget(tabs);
+            return window;
         }
     }
 }
