@@ -156,6 +156,9 @@ namespace SolbeTec.GUI.Gadgets.SplineEd
         public Colour LineColour { get; set; } = new Colour(255, 255, 255, 255);
         public virtual bool ShowAnchorPoints => true;
 
+        /// <summary>Host side: the menu a right click shows.</summary>
+        public ContextMenu ContextMenu => m_contextMenu;
+
         /// <summary>An editable editor has a context menu, with the editor's own two entries.</summary>
         public SplineEditor(bool _withToolWidget, bool _editable)
         {
