@@ -5,6 +5,7 @@ using SolbeTec.GUI;
 using SolbeTec.GUI.Gadgets.Containers;
 using SolbeTec.GUI.Gadgets.Documents;
 using SolbeTec.GUI.Gadgets.TextEditor;
+using SolbeTec.KeyboardShortcuts;
 using SolbeTec.Plugins.CommonPluginFunctionality;
 using SolbeTec.Resources;
 using Xunit;
@@ -41,6 +42,18 @@ namespace CommonPluginFunctionality.Tests
             area.AddChildGadget(tab);
             tab.AddChildGadget(_window);
             return _window;
+        }
+
+        /// <summary>The IDE's own path hotkeys, bound to T, R and S.</summary>
+        protected static void BindPathHotkeys()
+        {
+            foreach ((string name, string key) in new[] { ("Translate Path", "T"), ("Rotate Path", "R"), ("Scale Path", "S") })
+            {
+                if (KeyboardShortcutManager.GetHotkeyByName(name) == null)
+                {
+                    KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut(name, () => { }) { Caption = key });
+                }
+            }
         }
 
         /// <summary>A script whose document is the file at the path.</summary>

@@ -197,14 +197,7 @@ namespace CommonPluginFunctionality.Tests
         [Fact]
         public void AfterEachLayoutPassTheInfoLabelShowsThePathHotkeys()
         {
-            foreach ((string name, string key) in new[] { ("Translate Path", "T"), ("Rotate Path", "R"), ("Scale Path", "S") })
-            {
-                if (KeyboardShortcutManager.GetHotkeyByName(name) == null)
-                {
-                    KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut(name, () => { }) { Caption = key });
-                }
-            }
-
+            BindPathHotkeys();
             WindowManager.OnPostLayout.Throw(new PostLayoutEvent());
 
             Assert.Equal("Translate: T   Rotate: R   Scale: S", m_window.FindGadget<Label>("SplineEditor_EditLabel").Text);
