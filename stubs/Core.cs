@@ -277,8 +277,8 @@ namespace SolbeTec.Core.Utils
         private static IEnumerable<MemberInfo> Members(object _target)
         {
             Type type = _target.GetType();
-            return type.GetFields().Where(_f => !_f.IsInitOnly && !_f.IsStatic).Cast<MemberInfo>()
-                .Concat(type.GetProperties().Where(_p => _p.GetSetMethod() != null && _p.GetGetMethod() != null && _p.GetIndexParameters().Length == 0));
+            return type.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(_f => !_f.IsInitOnly).Cast<MemberInfo>()
+                .Concat(type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(_p => _p.GetSetMethod() != null && _p.GetGetMethod() != null && _p.GetIndexParameters().Length == 0));
         }
 
         private static object Copy(object _value)

@@ -217,7 +217,6 @@ namespace SolbeTec.Resources
 
     public class IDEAssetData
     {
-        public readonly ResourceMetaData metaData;
         public readonly string icon, editorCommand;
         public readonly int sortOrder;
         public readonly List<string> additionalEditorCommands = new List<string>();
@@ -225,7 +224,6 @@ namespace SolbeTec.Resources
 
         public IDEAssetData(ResourceMetaData _metaData, string _localisedName, string _icon, string _editorCommand, object _context, int _sortOrder)
         {
-            metaData = _metaData;
             localisedName = _localisedName;
             icon = _icon;
             editorCommand = _editorCommand;

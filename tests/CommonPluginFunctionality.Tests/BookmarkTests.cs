@@ -59,16 +59,15 @@ namespace CommonPluginFunctionality.Tests
             Command.execute("set_bookmark_2");
 
             GMScript code = Script("/projects/game/scripts/b.gml");
-            Window codeWindow = InWorkspace(new Window());
-            codeWindow.AddChildGadget(Editor(code.DocumentLinks[0], 4));
-            Windows.SetFocus(codeWindow.FindGadget<TextEditorPanel>(null));
+            TextEditorPanel codeEditor = CodeEditor(code, 4);
+            Windows.SetFocus(codeEditor);
             Command.execute("yy_set_bookmark_3");
 
             Assert.Equal(1, plain.Bookmark);
             Assert.Equal(2, documents.Bookmark);
             DocumentBookmark document = Assert.Single(Manager.GetDocumentBookmarks(script));
             Assert.Equal((2, 7), (document._id, document._line));
-            Assert.Equal(3, codeWindow.Bookmark);
+            Assert.Equal(3, ((Window)codeEditor.parent).Bookmark);
             Assert.Equal(4, Assert.Single(Manager.GetDocument2Bookmarks(code)).Line);
         }
 
@@ -81,12 +80,10 @@ namespace CommonPluginFunctionality.Tests
             Assert.Equal(-1, window.Bookmark);
 
             GMScript script = Script("/projects/game/scripts/a.gml");
-            Window codeWindow = InWorkspace(new Window());
-            TextEditorPanel editor = Editor(script.DocumentLinks[0], 4);
-            codeWindow.AddChildGadget(editor);
+            TextEditorPanel editor = CodeEditor(script, 4);
             Press("Set Bookmark 2", editor);
             Press("Set Bookmark 2", editor);
-            Assert.Equal(-1, codeWindow.Bookmark);
+            Assert.Equal(-1, ((Window)editor.parent).Bookmark);
             Assert.Null(Manager.GetDocument2Bookmarks(script));
         }
 
@@ -171,9 +168,7 @@ namespace CommonPluginFunctionality.Tests
         public void GetBookmarkShowsALineBookmarksDocumentAtItsLine()
         {
             GMScript script = Script("/projects/game/scripts/a.gml");
-            Window codeWindow = InWorkspace(new Window());
-            TextEditorPanel editor = Editor(script.DocumentLinks[0], 4);
-            codeWindow.AddChildGadget(editor);
+            TextEditorPanel editor = CodeEditor(script, 4);
             Press("Set Bookmark 1", editor);
             editor.DocumentView.SetCursorToPosition(2, 30);
 

@@ -71,6 +71,14 @@ namespace CommonPluginFunctionality.Tests
             return editor;
         }
 
+        /// <summary>A code editor for the resource's first document, in a plain window of the workspace.</summary>
+        protected static TextEditorPanel CodeEditor(IProvideText _resource, int _line)
+        {
+            TextEditorPanel editor = Editor(_resource.DocumentLinks[0], _line);
+            InWorkspace(new Window()).AddChildGadget(editor);
+            return editor;
+        }
+
         /// <summary>A tab showing the resource's first document in a code editor, its cursor on the line.</summary>
         protected static DocumentTabItem Tab(IProvideText _resource, int _line, eDocumentType _type = eDocumentType.Script)
         {

@@ -42,10 +42,7 @@ namespace CommonPluginFunctionality.Tests
         public void LineBookmarksAreSavedInTheLayoutAndRestoredFromIt()
         {
             GMScript script = OpenProjectWithScript("/projects/game/scripts/a.gml");
-            Window window = InWorkspace(new Window());
-            TextEditorPanel editor = Editor(script.DocumentLinks[0], 12);
-            window.AddChildGadget(editor);
-            Windows.SetFocus(editor);
+            Windows.SetFocus(CodeEditor(script, 12));
             KeyboardShortcutManager.Press("Set Bookmark 3");
 
             XmlElement saved = Save();
