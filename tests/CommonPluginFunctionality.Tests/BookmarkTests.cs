@@ -2,6 +2,7 @@ using System;
 using CorePlugins;
 using SolbeTec.Core.Plugins;
 using SolbeTec.GUI;
+using SolbeTec.GUI.Gadgets;
 using SolbeTec.GUI.Gadgets.Containers;
 using SolbeTec.GUI.Gadgets.Documents;
 using SolbeTec.GUI.Gadgets.TextEditor;
@@ -75,8 +76,10 @@ namespace CommonPluginFunctionality.Tests
         public void TheSameKeyAtTheSamePlaceClearsTheBookmark()
         {
             Window window = InWorkspace(new Window());
-            Press("Set Bookmark 1", window);
-            Press("Set Bookmark 1", window);
+            GUIBase gadget = new Button();
+            window.AddChildGadget(gadget);
+            Press("Set Bookmark 1", gadget);
+            Press("Set Bookmark 1", gadget);
             Assert.Equal(-1, window.Bookmark);
 
             GMScript script = Script("/projects/game/scripts/a.gml");

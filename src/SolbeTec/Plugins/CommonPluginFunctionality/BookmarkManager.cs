@@ -446,7 +446,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 		/// already set at the same place as the current focus. For a Document2Bookmark, the same
 		/// place means the same document and line as the bookmark the focused gadget would make.
 		/// For other bookmarks it means the same line in the active document window, or the focused
-		/// gadget owning the bookmark.
+		/// gadget's window owning the bookmark.
 		/// </summary>
 		private bool TryUnsetBookmark(int _bookmarkId, Window _window, GUIBase _gadget)
 		{
@@ -481,7 +481,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 				} else {
 					return false;
 				}
-			} else if (bookmark._owningWindow == _gadget) {
+			} else if (bookmark._owningWindow == _window) {
 				UnsetBookmark(bookmark, _bookmarkId);
 				return true;
 			}
