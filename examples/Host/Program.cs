@@ -27,7 +27,7 @@ foreach (ResourceMetaData metaData in SerialiseInfo.MetaData().Where(_md => _md.
 {
     IDEAssetData data = (IDEAssetData)metaData.UserData;
     Console.WriteLine($"  {metaData.type.Name}: {data.localisedName} / {data.singularName}, icon {data.icon ?? "none"}, editor {data.editorCommand ?? "none"}"
-        + $"{string.Concat(data.additionalEditorCommands.Select(_c => " + " + _c))}, hotkey \"{data.CreationHotkeyName}\", order {data.sortOrder}, names {metaData.nameValidator?.Method.Name}");
+        + $"{string.Concat(data.additionalEditorCommands.Select(_c => " + " + _c))}, hotkey {(data.CreationHotkeyName == null ? "none" : $"\"{data.CreationHotkeyName}\"")}, order {data.sortOrder}, names {metaData.nameValidator?.Method.Name}");
 }
 
 Window window = new Window { name = "path_editor" };
