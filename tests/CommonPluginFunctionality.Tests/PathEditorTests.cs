@@ -16,15 +16,22 @@ namespace CommonPluginFunctionality.Tests
     public class PathEditorTests : IdeTest, IDisposable
     {
         private readonly GMPath m_path = NewPath();
-        private readonly Window m_window = new Window { name = "path_editor" };
+        private readonly Window m_window = PathEditorWindow();
         private readonly PathSplineEditor m_editor;
 
         public PathEditorTests()
         {
-            m_window.AddChildGadget(new Button { name = "btn_shiftpath" });
-            m_window.AddChildGadget(new ScrollPanel { name = "info_panel" });
-            m_window.AddChildGadget(new ScrollPanel { name = "spline_panel" });
             m_editor = new PathSplineEditor((IProvideIDE)PluginManager.CreateModule(typeof(EditorModule)), m_path, m_window, false);
+        }
+
+        /// <summary>The path editor's window, as the IDE builds it.</summary>
+        private static Window PathEditorWindow()
+        {
+            Window window = new Window { name = "path_editor" };
+            window.AddChildGadget(new Button { name = "btn_shiftpath" });
+            window.AddChildGadget(new ScrollPanel { name = "info_panel" });
+            window.AddChildGadget(new ScrollPanel { name = "spline_panel" });
+            return window;
         }
 
         /// <summary>Closes the editor's shift dialog, and with it its hotkeys.</summary>
@@ -59,11 +66,7 @@ namespace CommonPluginFunctionality.Tests
             Assert.Equal(new[] { 0f, 64, 128 }, m_editor.Curve.ControlPoints.Select(_p => _p.x));
             Assert.Equal(new[] { "Select All", "Deselect", "Pan To", "Reverse Path", "Mirror Path", "Flip Path", "-" }, m_editor.ContextMenu.Entries.Select(_e => _e.text));
 
-            Window window = new Window();
-            window.AddChildGadget(new Button { name = "btn_shiftpath" });
-            window.AddChildGadget(new ScrollPanel { name = "info_panel" });
-            window.AddChildGadget(new ScrollPanel { name = "spline_panel" });
-            PathSplineEditor straight = new PathSplineEditor((IProvideIDE)PluginManager.CreateModule(typeof(EditorModule)), NewPath(ePathKind.Straight), window, false);
+            PathSplineEditor straight = new PathSplineEditor((IProvideIDE)PluginManager.CreateModule(typeof(EditorModule)), NewPath(ePathKind.Straight), PathEditorWindow(), false);
             Assert.Equal(CurveType.LINEAR, straight.CurveType);
         }
 
