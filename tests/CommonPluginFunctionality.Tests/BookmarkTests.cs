@@ -15,8 +15,6 @@ namespace CommonPluginFunctionality.Tests
 {
     public class BookmarkTests : IdeTest
     {
-        private static IBookmarkManager Manager => Bookmark.bookmarkManager;
-
         private static void Press(string _shortcut, GUIBase _focus)
         {
             Windows.SetFocus(_focus);

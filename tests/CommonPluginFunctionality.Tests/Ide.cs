@@ -22,6 +22,7 @@ namespace CommonPluginFunctionality.Tests
 
         protected static List<PluginFunction> Functions => ms_functions;
         protected static WindowManager Windows => WindowManager.Current;
+        protected static IBookmarkManager Manager => Bookmark.bookmarkManager;
 
         protected IdeTest()
         {

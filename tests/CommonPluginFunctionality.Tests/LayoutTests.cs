@@ -13,8 +13,6 @@ namespace CommonPluginFunctionality.Tests
 {
     public class LayoutTests : IdeTest
     {
-        private static IBookmarkManager Manager => Bookmark.bookmarkManager;
-
         private static XmlElement Layout(string _bookmarks = "")
         {
             XmlDocument document = new XmlDocument();
