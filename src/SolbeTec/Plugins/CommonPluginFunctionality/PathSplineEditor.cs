@@ -155,12 +155,14 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 
         /// <summary>
         /// The shift dialog is closed first so its hotkeys are unregistered before the editor goes
-        /// away.
+        /// away; the path and layer stop notifying it.
         /// </summary>
         public override void Destroy()
         {
             OnEditorClose();
             m_registration_UpdatePathInfoLabel?.Remove();
+            m_path?.StopWatchingForChange(PathOnChange);
+            m_pathLayer?.StopWatchingForChange(PathSplineEditor_PathLayerChanged);
             base.Destroy();
         }
 
