@@ -15,12 +15,6 @@ namespace CommonPluginFunctionality.Tests
 {
     public class BookmarkTests : IdeTest
     {
-        private static void Press(string _shortcut, GUIBase _focus)
-        {
-            Windows.SetFocus(_focus);
-            KeyboardShortcutManager.Press(_shortcut);
-        }
-
         /// <summary>A module whose gadgets answer "set_bookmark" with what make gives.</summary>
         private static EditorModule OwnerModule(Func<EditorModule, Bookmark> _make)
         {

@@ -24,6 +24,13 @@ namespace CommonPluginFunctionality.Tests
         protected static WindowManager Windows => WindowManager.Current;
         protected static IBookmarkManager Manager => Bookmark.bookmarkManager;
 
+        /// <summary>Presses the shortcut with the focus on the gadget.</summary>
+        protected static void Press(string _shortcut, GUIBase _focus)
+        {
+            Windows.SetFocus(_focus);
+            KeyboardShortcutManager.Press(_shortcut);
+        }
+
         protected IdeTest()
         {
             if (ms_functions == null)

@@ -40,8 +40,7 @@ namespace CommonPluginFunctionality.Tests
         public void LineBookmarksAreSavedInTheLayoutAndRestoredFromIt()
         {
             GMScript script = OpenProjectWithScript("/projects/game/scripts/a.gml");
-            Windows.SetFocus(CodeEditor(script, 12));
-            KeyboardShortcutManager.Press("Set Bookmark 3");
+            Press("Set Bookmark 3", CodeEditor(script, 12));
 
             XmlElement saved = Save();
             Assert.Equal("<ProjectLayout><CodeBookmarks><Bookmark id=\"3\" path=\"scripts/a.gml\" line=\"12\" /></CodeBookmarks></ProjectLayout>", saved.OuterXml);

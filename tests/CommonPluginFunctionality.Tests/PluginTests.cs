@@ -23,8 +23,7 @@ namespace CommonPluginFunctionality.Tests
             Assert.IsType<BookmarkManager>(Bookmark.bookmarkManager);
 
             Window window = InWorkspace(new Window());
-            Windows.SetFocus(window);
-            KeyboardShortcutManager.Press("Set Bookmark 3");
+            Press("Set Bookmark 3", window);
 
             Assert.Equal(3, window.Bookmark);
         }
