@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using System.IO;
 using System.Xml;
 using CorePlugins.Attributes;
 using SolbeTec.GUI.Gadgets;
@@ -23,14 +22,9 @@ using SolbeTec.KeyboardShortcuts;
 using SolbeTec.GUI.Gadgets.Documents;
 using SolbeTec.Core.Plugins;
 using SolbeTec.GUI.Gadgets.Containers;
-using SolbeTec.GUI.Snap;
-using SolbeTec.Bytecode;
 using SolbeTec.Core.Utils;
-using SolbeTec.Utils.UserExceptions;
 using CorePlugins;
 using SolbeTec.Core;
-using SolbeTec.GUI.Rendering;
-using SolbeTec.GUI.Commands;
 using SolbeTec.GUI.Gadgets.TextEditor;
 
 namespace SolbeTec.Plugins.CommonPluginFunctionality

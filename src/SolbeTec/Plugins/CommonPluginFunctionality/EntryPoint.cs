@@ -2,16 +2,13 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
-    using System.Reflection;
 
     using CorePlugins;
     using CorePlugins.Attributes;
     using Utils;
     using Graphics;
     using Resources;
-    using System.Reflection.Emit;
     using KeyboardShortcuts;
 
     public sealed class EntryPoint : IPlugin
