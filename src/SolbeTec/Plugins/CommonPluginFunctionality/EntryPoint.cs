@@ -43,23 +43,22 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
             {
                 // Each lambda below captures setCommand and getCommand, which are declared inside
                 // the loop, so every shortcut runs its own numbered command, 1 to 9.
-                int idx = i;
-                string setCommand = $"set_bookmark_{idx}";
-                string getCommand = $"get_bookmark_{idx}";
+                string setCommand = $"set_bookmark_{i}";
+                string getCommand = $"get_bookmark_{i}";
                 // Each set/get command is paired with a "yy_"-prefixed name, e.g. set_bookmark_3
                 // with yy_set_bookmark_3.
-                pluginCommands.Add(new PluginFunction(setCommand, "yy_" + setCommand, "Set Bookmark " + idx, "function"));
-                pluginCommands.Add(new PluginFunction(getCommand, "yy_" + getCommand, "Get Bookmark " + idx, "function"));
+                pluginCommands.Add(new PluginFunction(setCommand, "yy_" + setCommand, "Set Bookmark " + i, "function"));
+                pluginCommands.Add(new PluginFunction(getCommand, "yy_" + getCommand, "Get Bookmark " + i, "function"));
 
                 // Shortcuts are registered by display name, "Set Bookmark 1" to "Set Bookmark 9",
                 // and only forward to the command string, so renaming a command must keep the
                 // lambda and the PluginFunction in step.
-                KeyboardShortcuts.KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut($"Set Bookmark {idx}", () =>
+                KeyboardShortcuts.KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut($"Set Bookmark {i}", () =>
                     {
                         Command.execute(setCommand);
                     }));
 
-                KeyboardShortcuts.KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut($"Get Bookmark {idx}", () =>
+                KeyboardShortcuts.KeyboardShortcutManager.RegisterShortcut(new GlobalShortcut($"Get Bookmark {i}", () =>
                     {
                         Command.execute(getCommand);
                     }));
@@ -160,33 +159,33 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
             {
                 if (resourcemd.type == typeof(GMRInstance))
                 {
-                    resourcemd.nameValidator = (ValidateResourceName)ResourceValidation.RoomInstanceNameValidator;
+                    resourcemd.nameValidator = ResourceValidation.RoomInstanceNameValidator;
                 }
                 else
                 {
-                    resourcemd.nameValidator = (ValidateResourceName)ResourceValidation.UniqueResourceNameValidator;
+                    resourcemd.nameValidator = ResourceValidation.UniqueResourceNameValidator;
                 }
             }
-            (SerialiseInfo.GetMetaData<GMAudioGroup>() as ResourceMetaData).nameValidator = (ValidateResourceName)ResourceValidation.UniqueResourceNameValidator;
-            (SerialiseInfo.GetMetaData<GMTextureGroup>() as ResourceMetaData).nameValidator = (ValidateResourceName)ResourceValidation.UniqueResourceNameValidator;
-            (SerialiseInfo.GetMetaData<GMFolder>() as ResourceMetaData).nameValidator = (ValidateResourceName)ResourceValidation.FolderNameValidator;
+            (SerialiseInfo.GetMetaData<GMAudioGroup>() as ResourceMetaData).nameValidator = ResourceValidation.UniqueResourceNameValidator;
+            (SerialiseInfo.GetMetaData<GMTextureGroup>() as ResourceMetaData).nameValidator = ResourceValidation.UniqueResourceNameValidator;
+            (SerialiseInfo.GetMetaData<GMFolder>() as ResourceMetaData).nameValidator = ResourceValidation.FolderNameValidator;
 
             // Order matters: layer types matched here and by the GMRItem loop above end up with
             // the layer rule because this loop runs later.
             foreach(ResourceMetaData metaData in SerialiseInfo.MetaData().Where(_md => typeof(GMRLayer).IsAssignableFrom(_md.type)))
             {
-                metaData.nameValidator = (ValidateResourceName)ResourceValidation.RoomLayerNameValidator;
+                metaData.nameValidator = ResourceValidation.RoomLayerNameValidator;
             }
 
             // Runs after the layer loop, so a type that is both a layer and a UI container ends up
             // with the UI-layer rule.
             foreach(ResourceMetaData metaData in SerialiseInfo.MetaData().Where(_md => typeof(GMRUIContainer).IsAssignableFrom(_md.type)))
             {
-                metaData.nameValidator = (ValidateResourceName)ResourceValidation.RoomUILayerNameValidator;
+                metaData.nameValidator = ResourceValidation.RoomUILayerNameValidator;
             }
 
-            (SerialiseInfo.GetMetaData<GMExtensionFunction>() as ResourceMetaData).nameValidator = (ValidateResourceName)ResourceValidation.ExtensionFunctionNameValidator;
-            (SerialiseInfo.GetMetaData<GMExtensionConstant>() as ResourceMetaData).nameValidator = (ValidateResourceName)ResourceValidation.ExtensionConstantNameValidator;
+            (SerialiseInfo.GetMetaData<GMExtensionFunction>() as ResourceMetaData).nameValidator = ResourceValidation.ExtensionFunctionNameValidator;
+            (SerialiseInfo.GetMetaData<GMExtensionConstant>() as ResourceMetaData).nameValidator = ResourceValidation.ExtensionConstantNameValidator;
 
             ResourceMetaData notesMetaData = SerialiseInfo.GetMetaData<GMNotes>() as ResourceMetaData;
             // GetMetaData can return null or a non-ResourceMetaData, so the notes rule is applied
@@ -194,7 +193,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
             // lines above have no such check and throw if their metadata is absent.
             if (notesMetaData != null)
             {
-                notesMetaData.nameValidator = (ValidateResourceName)ResourceValidation.NotesNameValidator;
+                notesMetaData.nameValidator = ResourceValidation.NotesNameValidator;
             }
 
 
@@ -242,7 +241,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
             // SetupResourceMetaData can replace it afterwards.
             if (assetData.isPrimary)
             {
-                metaData.nameValidator = (ValidateResourceName)ResourceValidation.UniqueResourceNameValidator;
+                metaData.nameValidator = ResourceValidation.UniqueResourceNameValidator;
             }
             return assetData;
         }
