@@ -467,8 +467,8 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 			// so SetBookmark can move it.
 			DocumentBookmark doc = bookmark.GetDocumentBookmark();
 			if (doc != null && m_ide.WindowManager.ActiveWindow is DocumentWindow) {
-				DocumentBookmark doc2 = new DocumentBookmark(m_ide, m_ide.WindowManager.ActiveWindow as DocumentWindow);
-				if (doc._line == doc2._line && doc._docId == doc2._docId) {
+				DocumentBookmark activeDoc = new DocumentBookmark(m_ide, m_ide.WindowManager.ActiveWindow as DocumentWindow);
+				if (doc._line == activeDoc._line && doc._docId == activeDoc._docId) {
 					UnsetBookmark(bookmark, _bookmarkId);
 					doc._gadget = null;
 					return true;
@@ -567,8 +567,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 				return;
 			}
 			if (bookmark._owner != null) {
-				string command = "";
-				if (m_types.TryGetValue(bookmark._owner.ToString(), out command)) {
+				if (m_types.TryGetValue(bookmark._owner.ToString(), out string command)) {
 					Command.execute(command, bookmark);
 				}
 			} else {
@@ -793,8 +792,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
 				}
 			}
 			if (bookmark._owner != null) {
-				string command = "";
-				if (m_types.TryGetValue(bookmark._owner.ToString(), out command)) {
+				if (m_types.TryGetValue(bookmark._owner.ToString(), out string command)) {
 					Command.execute(command, bookmark);
 				}
 			} else if (bookmark is DocumentBookmark) {
