@@ -255,7 +255,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
                         var p = GetPoint(idx);
                         if(p != null)
                         {
-                            pointstring += string.Format(Language.GetString("RoomEditor_PathLayerPointStatus", p.x.ToString(), p.y.ToString()));
+                            pointstring += Language.GetString("RoomEditor_PathLayerPointStatus", p.x.ToString(), p.y.ToString());
                         }
                     }
                 }
@@ -264,7 +264,7 @@ namespace SolbeTec.Plugins.CommonPluginFunctionality
                     var p = GetPoint(m_activeAnchor);
                     if(p != null)
                     {
-                        pointstring += string.Format(Language.GetString("RoomEditor_PathLayerPointStatus", p.x.ToString(), p.y.ToString()));
+                        pointstring += Language.GetString("RoomEditor_PathLayerPointStatus", p.x.ToString(), p.y.ToString());
                     }
                 }
                 pointstring = pointstring.TrimEnd(',', ' ');
